@@ -3,9 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GameConfig;
-using GameConfig.GameSettings;
-using GameConfig.GameSettings.LevelDesign;
+using static Game.GameConfig;
+using static Game.GameConfig.GameSettings.LevelDesign;
 using Game.Entities;
 
 namespace Game

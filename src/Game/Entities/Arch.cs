@@ -1,6 +1,6 @@
 using UnityEngine;
 using TMPro;
-using GameConfig;
+using static Game.GameConfig;
 
 namespace Game.Entities
 {

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using GameConfig;
-using GameConfig.GameSettings.LevelDesign;
+using static Game.GameConfig;
+using static Game.GameConfig.GameSettings.LevelDesign;
 
 namespace Game.Entities
 {

@@ -1,0 +1,128 @@
+using System.Linq;
+using Game.Entities;
+using Game.Scene.MainScene.UI;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.Scene;
+using ElementType = Game.GameConfig.GameSettings.LevelDesign.ObstacleDesign.Element.ElementType;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// A run as the player plays it: start, steering, blocks, pickups, walls, arches, death,
+	/// revive, the end of a run, pause.
+	/// </summary>
+	public class RunTests
+	{
+		[Fact]
+		public void TouchStartsARunThatSpeedsUpAlongAGrowingRoad()
+		{
+			var host = Start(Empty);
+			BezierSpline spline = Object.FindObjectsOfType<BezierSpline>().Single();
+			float length = spline.TotalLength;
+			float firstCurveEnd = spline.FirstCurveEndDist;
+			host.Do("frames 30");
+			Assert.Equal(4f, host.player.splineDist);
+
+			host.Tap();
+			host.Do("frames 600");
+
+			Assert.True(host.sceneManager.gamePlaying);
+			Assert.InRange(host.player.splineDist, 90f, 110f);
+			Assert.True(host.player.speed > 10.4f);
+			Assert.True(spline.TotalLength > length);
+			Assert.True(spline.FirstCurveEndDist > firstCurveEnd);
+			Vector3 road = spline.GetPointInWorldFromdist(host.player.splineDist);
+			Assert.True(Vector3.Distance(road, host.player.transform.position) < 0.01f);
+		}
+
+		[Fact]
+		public void DragsAndKeysSteerWithinTheWallsAndOffTheEdgeTheSnakeFalls()
+		{
+			var host = Start(Pattern(60f, Item(ElementType.Wall, 0f, 60f, 0.5f, 0.25f, -0.75f), Line(50f, true, Absent, Absent, Absent, Absent, Absent)));
+			host.Tap();
+			host.RunTo(18f);
+			host.Do("touch", "drag 40", "frames 3");
+			Assert.Equal(0.5f, host.player.posX, 3);
+
+			host.Do("release", "key Horizontal -1", "frames 60", "key Horizontal 0");
+			// The wall at -0.75, 0.25 wide, and half a ball hold the snake at -0.375.
+			Assert.Equal(-0.375f, host.player.posX, 3);
+
+			host.Do("key Horizontal 1", "frames 60");
+			Assert.True(host.player.posX > 1.25f);
+			Assert.True(host.player.isDead);
+			Assert.True(host.Panel<GameOverPopup>().gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void BlocksCostBallsAndScoreUntilASpecialOneMakesTheSnakeBreakThemAtOnce()
+		{
+			var host = Start(Pattern(40f, Line(0f, false, 2), Line(10f, false, 1, true), Line(20f, true, 5)));
+			host.Tap();
+			host.RunTo(16f);
+			Assert.Equal(4, host.player.life);
+			Assert.Equal(2, host.player.score);
+			Assert.False(host.player.invincible);
+
+			host.RunTo(26f);
+			Assert.Equal(3, host.player.life);
+			Assert.Equal(3, host.player.score);
+			Assert.True(host.player.invincible);
+
+			host.RunTo(36f);
+			Assert.Equal(3, host.player.life);
+			Assert.Equal(8, host.player.score);
+			Assert.Equal("8", host.Screen().Split('\n').Single(line => line.StartsWith("MainPanel/ScoreText")).Split(' ')[1]);
+		}
+
+		[Fact]
+		public void ALifePickupAddsItsValueInBalls()
+		{
+			var host = Start(Pattern(20f, LifeItem(5f, 3), Line(15f, true, Absent, Absent, Absent, Absent, Absent)));
+			Life life = Object.FindObjectsOfType<Life>().OrderBy(l => l.dist).First();
+			host.Tap();
+			host.RunTo(25f);
+
+			Assert.Equal(9, host.player.life);
+			Assert.False(life.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void SlopesLiftTheSnakeAndDeathWallsKillItOrShatterWhenItIsInvincible()
+		{
+			var host = Start(Pattern(200f, Item(ElementType.Slope, 0f, 8f, 1f, 1f, 0f), Line(20f, false, 1, true), Item(ElementType.DeathWall, 30f, 1f, 0.5f, 1f, 0f), Item(ElementType.DeathWall, 150f, 1f, 0.5f, 1f, 0f), Line(190f, true, Absent, Absent, Absent, Absent, Absent)));
+			host.Tap();
+			host.RunTo(24f);
+			Assert.True(host.player.posY > 0.95f);
+
+			host.RunTo(50f);
+			Assert.False(host.player.isDead);
+			Wall shattered = Object.FindObjectsOfType<Wall>().Single(wall => wall.GetComponent<TriangleExplosion>() != null);
+			Assert.Equal(45f, shattered.splineStartDist);
+
+			host.RunTo(200f);
+			Assert.True(host.player.isDead);
+			Assert.InRange(host.player.splineDist, 164f, 166f);
+		}
+
+		[Fact]
+		public void PassingAnArchRaisesTheLevelChangesTheRoadColourAndStartsTheSpeedEffect()
+		{
+			var host = Start(Empty);
+			host.Tap();
+			host.RunTo(45f);
+			Arch arch = Object.FindObjectsOfType<Arch>().Single();
+			Assert.Equal("1", arch.GetComponentInChildren<TMPro.TextMeshPro>().text);
+			Assert.Equal(host.config.game.road.colorsBands[0], host.roadMaterial.color);
+
+			host.RunTo(arch.dist);
+			host.Do("frames 90");
+
+			Assert.Contains("MainPanel/LevelText: Niveau 2", host.Screen());
+			Assert.Equal(host.config.game.road.colorsBands[1], host.roadMaterial.color);
+			Assert.True(host.player.GetComponentsInChildren<ParticleSystem>().Single(fx => fx.name == "SpeedFx").emission.enabled);
+			Assert.Equal(1f, Time.timeScale);
+		}
+	}
+}
