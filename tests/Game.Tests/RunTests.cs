@@ -124,5 +124,76 @@ namespace Game.Tests
 			Assert.True(host.player.GetComponentsInChildren<ParticleSystem>().Single(fx => fx.name == "SpeedFx").emission.enabled);
 			Assert.Equal(1f, Time.timeScale);
 		}
+
+		[Fact]
+		public void DeathOffersARevive_AndWithoutOneTheRunEndsBankingItsScore()
+		{
+			var host = Start(Pattern(30f, Line(2f, false, 3), Item(ElementType.DeathWall, 10f, 1f, 0.5f, 1f, 0f), Line(20f, true, Absent, Absent, Absent, Absent, Absent)));
+			BezierSpline spline = Object.FindObjectsOfType<BezierSpline>().Single();
+			GameOverPopup popup = host.Panel<GameOverPopup>();
+			host.Tap();
+			host.RunTo(100f);
+			Assert.True(host.player.isDead);
+			Assert.True(popup.gameObject.activeSelf);
+			string screen = host.Screen();
+			Assert.Contains("GameOverPopup/ScoreText: 3", screen);
+			Assert.Contains("GameOverPopup/BestScore: 3", screen);
+			Assert.Contains("GameOverPopup/CoinText: +3", screen);
+
+			host.Do("click ReviveButton", "frames 1");
+			Assert.False(popup.gameObject.activeSelf);
+			Assert.False(host.player.isDead);
+			Assert.True(host.player.invincible);
+			Assert.Equal(9, host.player.life);
+			Assert.False(host.Panel<MainPanel>().GetComponent<Animator>().GetBool("PlayerDied"));
+
+			host.RunTo(1000f);
+			Assert.True(host.player.isDead);
+			int score = host.player.score;
+			int track = host.blockManager.currentArchID + 1;
+			Assert.True(score > 3 && track > 1);
+			host.Do("frames 300");
+			Assert.True(popup.gameObject.activeSelf);
+			Assert.Equal(0, GameManager.datas.coins);
+
+			host.Do("frames 80");
+			Assert.False(popup.gameObject.activeSelf);
+			Assert.Equal(score, GameManager.datas.coins);
+			Assert.Equal(score, GameManager.datas.bestScore);
+			Assert.Equal(track, GameManager.datas.bestTrack);
+			Assert.Contains("MainPanel/CoinsText: " + score, host.Screen());
+			Assert.Equal(4f, host.player.splineDist);
+			Assert.Equal(5f, spline.FirstCurveEndDist);
+			Assert.False(host.sceneManager.gamePlaying);
+
+			host.Tap();
+			host.Do("frames 30");
+			Assert.True(host.sceneManager.gamePlaying && host.player.splineDist > 6f);
+		}
+
+		[Fact]
+		public void PauseStopsTheRunUntilATouchOrTheCloseButton_AndTheSliderIsSaved()
+		{
+			var host = Start(Empty);
+			host.Tap();
+			host.Do("frames 30", "click PauseButton");
+			PausePopup popup = host.Panel<PausePopup>();
+			float dist = host.player.splineDist;
+			host.Do("frames 60", "slider SensitivitySlider 1.5");
+			Assert.Equal(dist, host.player.splineDist);
+			Assert.True(popup.gameObject.activeSelf);
+			Assert.False(host.sceneManager.gamePlaying);
+			Assert.Equal(1.5f, GameManager.datas.sensitivity);
+
+			host.Tap();
+			host.Do("frames 30");
+			Assert.False(popup.gameObject.activeSelf);
+			Assert.True(host.player.splineDist > dist);
+
+			host.Do("click PauseButton", "frames 10", "click CloseButton", "frames 30");
+			Assert.True(host.sceneManager.gamePlaying);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.False(popup.gameObject.activeSelf);
+		}
 	}
 }
