@@ -1,7 +1,7 @@
 // A stand-in for the Unity engine's player loop, which exists only here: it runs frames (fixed
 // steps with the trigger check, Start, Update, coroutines, delayed destroys), sends the messages by
-// reflection, clones hierarchies for Instantiate and clears a scene. No rendering, sound or
-// animation happens in it.
+// reflection, clones hierarchies for Instantiate and clears a scene. Scripts run in the order they
+// were made (DefaultExecutionOrder is ignored). No rendering, sound or animation happens in it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -83,13 +83,11 @@ namespace UnityEngine
 			Broadcast("Update");
 			ResumeCoroutines(false);
 
-			foreach (var delayed in s_delayedDestroys.ToArray())
+			Object[] due = s_delayedDestroys.Where(delayed => delayed.time <= Time.time).Select(delayed => delayed.obj).ToArray();
+			s_delayedDestroys.RemoveAll(delayed => delayed.time <= Time.time);
+			foreach (Object obj in due)
 			{
-				if (delayed.time <= Time.time)
-				{
-					s_delayedDestroys.Remove(delayed);
-					DestroyNow(delayed.obj);
-				}
+				DestroyNow(obj);
 			}
 		}
 
@@ -208,11 +206,6 @@ namespace UnityEngine
 			{
 				s_colliders.Add(collider);
 			}
-		}
-
-		internal static GameObject Find(string name)
-		{
-			return s_gameObjects.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
 		}
 
 		internal static T[] FindObjectsOfType<T>() where T : Component

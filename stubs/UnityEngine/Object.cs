@@ -218,14 +218,6 @@ namespace UnityEngine
 				Collect(child.gameObject, found, includeInactive);
 			}
 		}
-
-		/// <summary>
-		/// The first active game object of that name, or null.
-		/// </summary>
-		public static GameObject Find(string name)
-		{
-			return Engine.Find(name);
-		}
 	}
 
 	public class Component : Object
@@ -290,11 +282,6 @@ namespace UnityEngine
 		{
 			return Engine.StartCoroutine(this, routine);
 		}
-
-		public void StopAllCoroutines()
-		{
-			Engine.StopCoroutines(this);
-		}
 	}
 
 	public class ScriptableObject : Object
@@ -338,13 +325,6 @@ namespace UnityEngine
 				rotation = worldRotation;
 			}
 			Engine.Refresh(gameObject);
-		}
-
-		public int childCount => m_children.Count;
-
-		public Transform GetChild(int index)
-		{
-			return m_children[index];
 		}
 
 		public Vector3 position

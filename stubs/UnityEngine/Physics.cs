@@ -138,7 +138,6 @@ namespace UnityEngine
 	{
 		public Vector3 velocity;
 		public Vector3 angularVelocity;
-		public float mass = 1f;
 		public float drag;
 		public float angularDrag = 0.05f;
 		public bool useGravity = true;
@@ -156,7 +155,7 @@ namespace UnityEngine
 
 		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
 		{
-			velocity += mode == ForceMode.VelocityChange || mode == ForceMode.Acceleration ? force : force / mass;
+			velocity += force;
 		}
 
 		/// <summary>
@@ -168,13 +167,13 @@ namespace UnityEngine
 			float falloff = explosionRadius > 0f ? 1f - away.magnitude / explosionRadius : 1f;
 			if (falloff > 0f)
 			{
-				velocity += away.normalized * explosionForce * falloff / mass;
+				velocity += away.normalized * explosionForce * falloff;
 			}
 		}
 
 		public void AddTorque(Vector3 torque)
 		{
-			angularVelocity += torque / mass;
+			angularVelocity += torque;
 		}
 	}
 

@@ -125,7 +125,7 @@ namespace UnityEngine
 			m_colors[name] = value;
 		}
 
-		public Color GetColor(string name)
+		Color GetColor(string name)
 		{
 			return m_colors.TryGetValue(name, out Color value) ? value : Color.white;
 		}
