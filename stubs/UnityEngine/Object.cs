@@ -273,7 +273,7 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isActiveAndEnabled => m_onEnableSent && !m_destroyed;
+		public bool isActiveAndEnabled => m_onEnableSent;
 	}
 
 	public class MonoBehaviour : Behaviour

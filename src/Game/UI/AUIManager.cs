@@ -9,18 +9,17 @@ namespace Game.UI
 	/// </summary>
 	public abstract class AUIManager : MonoBehaviour
 	{
-		AUIPanel[] m_panels;
 		List<AUIPanel> m_openPanels = new List<AUIPanel>();
 
 		protected virtual void Awake()
 		{
-			m_panels = GetComponentsInChildren<AUIPanel>(true);
-			for (int i = 0; i < m_panels.Length; i++)
+			AUIPanel[] panels = GetComponentsInChildren<AUIPanel>(true);
+			for (int i = 0; i < panels.Length; i++)
 			{
-				m_panels[i].SetUIManager(this);
-				m_panels[i].gameObject.SetActive(i == 0);
+				panels[i].SetUIManager(this);
+				panels[i].gameObject.SetActive(i == 0);
 			}
-			m_openPanels.Add(m_panels[0]);
+			m_openPanels.Add(panels[0]);
 		}
 
 		/// <summary>
