@@ -27,12 +27,10 @@ namespace Game.Tests
 			Assert.Contains("MainPanel/BestScoreText: 42", screen);
 			Assert.Contains("MainPanel/BestTrackText: 3", screen);
 			Assert.Contains("ShopButton/Text: 2/4", screen);
-			GameObject redDot = host.Panel<MainPanel>().GetComponentsInChildren<Image>(true).Single(image => image.name == "ShopRedDot").gameObject;
-			Assert.False(redDot.activeSelf);
+			Assert.DoesNotContain("ShopRedDot", screen);
 
 			GameManager.datas.coins = 500;
-			host = Restart();
-			Assert.True(host.Panel<MainPanel>().GetComponentsInChildren<Image>(true).Single(image => image.name == "ShopRedDot").gameObject.activeSelf);
+			Assert.Contains("MainPanel/ShopRedDot: shown", Restart().Screen());
 		}
 
 		[Fact]
@@ -41,7 +39,9 @@ namespace Game.Tests
 			var host = Start();
 			GameManager.datas.coins = 350;
 			host.Do("click ShopButton");
-			Assert.Contains("BuySkinButton/Text: 300", host.Screen());
+			string shop = host.Screen();
+			Assert.Contains("BuySkinButton/Text: 300", shop);
+			Assert.Contains("ShopCard 1: selected\nShopCard 2: locked\nShopCard 3: locked\nShopCard 4: locked\n", shop);
 
 			host.Do("click BuySkinButton");
 			int skin = GameManager.datas.selectedSkinId;
@@ -52,6 +52,8 @@ namespace Game.Tests
 			string screen = host.Screen();
 			Assert.Contains("BuySkinButton/Text: 500", screen);
 			Assert.Contains("ShopPanel/CoinsText: 50", screen);
+			Assert.Contains("ShopCard 1: unlocked", screen);
+			Assert.Contains("ShopCard " + (skin + 1) + ": selected", screen);
 			AssertSkin(host, skin);
 
 			host.Do("click BuySkinButton");
@@ -63,6 +65,11 @@ namespace Game.Tests
 			Assert.Equal(skin, GameManager.datas.selectedSkinId);
 			host.Do("click SelectButton 1");
 			Assert.Equal(0, GameManager.datas.selectedSkinId);
+
+			host.Do("click BackButton");
+			screen = host.Screen();
+			Assert.Contains("MainPanel/CoinsText: 50", screen);
+			Assert.Contains("ShopButton/Text: 2/4", screen);
 			AssertSkin(host, 0);
 		}
 
@@ -71,7 +78,7 @@ namespace Game.Tests
 			Material material = host.assets.skinMaterials[skin];
 			Assert.All(Object.FindObjectsOfType<TailElement>(), tail => Assert.Same(material, tail.GetComponentInChildren<Renderer>().sharedMaterial));
 			Assert.Same(material, host.assets.lifePrefab.GetComponentInChildren<Renderer>(true).sharedMaterial);
-			Assert.Same(host.assets.skinSprites[skin], host.Panel<MainPanel>().GetComponentsInChildren<Image>().Single(image => image.name == "Icon").sprite);
+			Assert.Same(host.assets.skinSprites[skin], host.Panel<MainPanel>().GetComponentsInChildren<Image>(true).Single(image => image.name == "Icon").sprite);
 		}
 
 		[Fact]
@@ -82,7 +89,9 @@ namespace Game.Tests
 			{
 				host.Do("click " + panel.button);
 				Assert.True(panel.panel.gameObject.activeSelf);
-				Assert.True(host.Panel<MainPanel>().gameObject.activeSelf);
+				Assert.False(host.Panel<MainPanel>().gameObject.activeSelf);
+				host.Tap();
+				Assert.False(host.sceneManager.gamePlaying);
 
 				host.Do("click BackButton");
 				Assert.False(panel.panel.gameObject.activeSelf);

@@ -15,17 +15,17 @@ namespace Game.Tests
 	public class RunTests
 	{
 		[Fact]
-		public void TouchStartsARunThatSpeedsUpAlongAGrowingRoad()
+		public void TheStartButtonAfterItsFirstSecondStartsARunThatSpeedsUpAlongAGrowingRoad()
 		{
 			var host = Start(Empty);
 			BezierSpline spline = Object.FindObjectsOfType<BezierSpline>().Single();
 			float length = spline.TotalLength;
 			float firstCurveEnd = spline.FirstCurveEndDist;
-			host.Do("frames 30");
+			host.Do("click StartButton", "frames 30");
 			Assert.Equal(4f, host.player.splineDist);
+			Assert.False(host.sceneManager.gamePlaying);
 
-			host.Tap();
-			host.Do("frames 600");
+			host.Do("frames 40", "click StartButton", "frames 600");
 
 			Assert.True(host.sceneManager.gamePlaying);
 			Assert.InRange(host.player.splineDist, 90f, 110f);

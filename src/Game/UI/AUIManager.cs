@@ -23,8 +23,8 @@ namespace Game.UI
 		}
 
 		/// <summary>
-		/// Opens the panel of type T. Stacked, Back returns from it; closeOthers hides the panels
-		/// below it until it closes.
+		/// Opens the panel of type T. Stacked, Back returns from it, and unless it is a popup it
+		/// hides the panel it covers until it closes; closeOthers hides the panels below it.
 		/// </summary>
 		public T OpenPanel<T>(bool stack, bool closeOthers) where T : AUIPanel
 		{
@@ -38,6 +38,10 @@ namespace Game.UI
 			}
 			if (stack && !m_openPanels.Contains(panel))
 			{
+				if (!(panel is AClosablePopup))
+				{
+					m_openPanels[m_openPanels.Count - 1].gameObject.SetActive(false);
+				}
 				m_openPanels.Add(panel);
 			}
 			panel.gameObject.SetActive(true);

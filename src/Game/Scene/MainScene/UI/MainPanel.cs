@@ -68,6 +68,7 @@ namespace Game.Scene.MainScene.UI
 			// triggers all go through it.
 			m_animator = GetComponent<Animator>();
 
+			m_startButton.onClick += OnStartButtonPressed;
 			m_shopButton.onClick += OnShopButtonPressed;
 			m_configButton.onClick += OnSettingsButtonPressed;
 		}
@@ -99,6 +100,7 @@ namespace Game.Scene.MainScene.UI
 		{
 			base.OnDestroy();
 
+			m_startButton.onClick -= OnStartButtonPressed;
 			m_shopButton.onClick -= OnShopButtonPressed;
 			m_configButton.onClick -= OnSettingsButtonPressed;
 		}
