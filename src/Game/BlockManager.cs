@@ -159,6 +159,8 @@ namespace Game
 			}
 
 			m_currentArchID = 0;
+			// Zeroed before the first patterns too, so a restart's stale count places no arch here.
+			m_patternCount = 0;
 
 			Addthings(2);
 

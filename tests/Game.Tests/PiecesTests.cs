@@ -64,6 +64,8 @@ namespace Game.Tests
 			Assert.Equal(12 * 4 + 4, vertices.Length);
 			Assert.Equal(1.5f, vertices.Where(v => v.z == 10f).Max(v => v.x), 4);
 			Assert.Equal(0.5f, vertices.Where(v => v.z == 0f).Max(v => v.x), 4);
+			wall.ConfigureFake(0f, 10f, null, line, one);
+			Assert.Equal(1f, wall.GetComponent<MeshFilter>().sharedMesh.vertices.Max(v => v.y), 4);
 
 			Slope slope = UnityEngine.Object.Instantiate(host.assets.slopePrefab);
 			slope.ConfigureFake(0f, 10f, 2f, 1f, 0f);
@@ -71,6 +73,7 @@ namespace Game.Tests
 			Assert.Equal(8, vertices.Length);
 			Assert.All(vertices.Where(v => v.z == 0f), v => Assert.Equal(0f, v.y));
 			Assert.Equal(2f, vertices.Where(v => v.z == 10f).Max(v => v.y));
+			Assert.All(slope.GetComponent<MeshFilter>().sharedMesh.uv, uv => Assert.True(float.IsFinite(uv.x)));
 
 			Life life = UnityEngine.Object.Instantiate(host.assets.lifePrefab);
 			Element element = new Element { type = Element.ElementType.Life, value = 0, minValue = 1, maxValue = 5 };

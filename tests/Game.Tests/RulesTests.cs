@@ -112,10 +112,16 @@ namespace Game.Tests
 
 			Assert.Equal(Color.Lerp(bands[2], bands[3], 0.5f), Colour(blocks[0]));
 			Assert.Equal(bands[4], Colour(blocks[4]));
-			blocks[4].TakeDamages(26);
+			blocks[4].TakeDamages(24);
 			Assert.Equal(bands[2], Colour(blocks[4]));
-			Assert.Equal("24", blocks[4].GetComponentInChildren<TextMeshPro>().text);
+			Assert.Equal("26", blocks[4].GetComponentInChildren<TextMeshPro>().text);
 			Assert.Equal("SpecialBlock", blocks[5].GetComponentInChildren<Renderer>().sharedMaterial.name);
+
+			// 7 over 5 bands of 1: the bands stretch to 2 each.
+			BlockLine stretched = Object.Instantiate(host.assets.blockLinePrefab);
+			stretched.Configure(0f, 6, new[] { Block(7) }, 1, bands);
+			stretched.GetComponentInChildren<Block>().TakeDamages(1);
+			Assert.Equal(bands[3], Colour(stretched.GetComponentInChildren<Block>()));
 
 			Assert.False(blocks[2].TakeDamages(3));
 			Assert.True(blocks[2].TakeDamages(1));
@@ -160,6 +166,13 @@ namespace Game.Tests
 			Assert.Equal(65f, archDists[0], 0);
 			Assert.InRange(archDists[1], 115f, 118f);
 			Assert.DoesNotContain(lives.Keys, life => life.dist > archDists[0] - 10f && life.dist < archDists[0] + 10f);
+
+			// A run that ends between arches leaves the next road with no arch until it is played.
+			host.RunTo(170f);
+			host.player.Kill();
+			host.Do("frames 450");
+			Assert.Equal(4f, host.player.splineDist);
+			Assert.Empty(Object.FindObjectsOfType<Arch>());
 		}
 
 		[Fact]

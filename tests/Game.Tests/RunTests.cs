@@ -25,7 +25,16 @@ namespace Game.Tests
 			Assert.Equal(4f, host.player.splineDist);
 			Assert.False(host.sceneManager.gamePlaying);
 
-			host.Do("frames 40", "click StartButton", "frames 600");
+			Transform head = host.player.GetComponentsInChildren<Transform>().Single(t => t.name == "Head");
+			float start = head.position.z;
+			host.Do("frames 40", "click StartButton", "frames 2");
+			// The head rolls on from where it stood, and the balls trail behind it.
+			Assert.InRange(head.position.z, start, start + 0.5f);
+			float[] balls = Object.FindObjectsOfType<TailElement>().Select(ball => ball.transform.position.z).ToArray();
+			Assert.Equal(balls.OrderByDescending(z => z), balls);
+			Assert.All(balls, z => Assert.True(z < head.position.z));
+
+			host.Do("frames 598");
 
 			Assert.True(host.sceneManager.gamePlaying);
 			Assert.InRange(host.player.splineDist, 90f, 110f);
@@ -95,6 +104,7 @@ namespace Game.Tests
 			host.Tap();
 			host.RunTo(24f);
 			Assert.True(host.player.posY > 0.95f);
+			Assert.All(Object.FindObjectsOfType<Slope>().SelectMany(slope => slope.GetComponent<MeshFilter>().sharedMesh.uv), uv => Assert.True(float.IsFinite(uv.x)));
 
 			host.RunTo(50f);
 			Assert.False(host.player.isDead);

@@ -145,9 +145,8 @@ namespace Game.Entities
 					}
 					else
 					{
-						// If there are fewer max-life hits than bands minus one, integer division
-						// gives 0, and the division below would fail.
-						levelPerBand = m_maxLife / (m_colorBands.Count - 1);
+						// Rounded up, so every life under max stays below the last band.
+						levelPerBand = (m_maxLife + m_colorBands.Count - 2) / (m_colorBands.Count - 1);
 					}
 				}
 			}

@@ -267,12 +267,12 @@ namespace Game.Entities
 
             transform.rotation = Quaternion.LookRotation(normal, tan);
 
-            m_headPosition = transform.position + transform.forward * m_halfDistBetweenBalls + transform.right * m_posX;
+            m_headPosition = transform.position + transform.forward * -m_halfDistBetweenBalls + transform.right * m_posX;
             m_head.transform.position = m_headPosition;
 
-            // Seeds the path with a point 6 units along +Z so the tail has history to follow on
-            // the first step.
-            m_snakePositions.Add(m_headPosition - Vector3.forward * -6f);
+            // Seeds the path with a point 6 units back along -Z, where the road starts, so the
+            // tail has history to follow on the first step.
+            m_snakePositions.Add(m_headPosition - Vector3.forward * 6f);
             m_snakePositions.Add(m_headPosition);
 
             // One tail ball per life point, the first at the head.
@@ -490,7 +490,7 @@ namespace Game.Entities
 
                 // Turns per step: distance over ball circumference, where distBetweenBalls is the
                 // ball diameter.
-                m_rotationSpeed = dist / (2f * Mathf.PI * distBetweenBalls);
+                m_rotationSpeed = dist / (Mathf.PI * distBetweenBalls);
 
             } else {
                 m_rotationSpeed *= 0.99f;

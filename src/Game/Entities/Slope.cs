@@ -139,8 +139,7 @@ namespace Game.Entities
                     // Vertices are offset sideways by minus m_position, relative to the spline
                     // point.
                     vertice[i * sizeX + j] = centralPoint + tan * heightCoef + bin * (widthCoef - m_position);
-                    // u = 1/j gives infinity at j = 0 under float division.
-                    uv[i * sizeX + j] = new Vector2(1f / j, currentDist);
+                    uv[i * sizeX + j] = new Vector2((float)j / (sizeX - 1), currentDist);
 
                     if (i < sizeZ)
                     {
@@ -172,8 +171,7 @@ namespace Game.Entities
                 }
             }
 
-            // A new mesh on each call; the previous sharedMesh is replaced without being destroyed
-            // here.
+            // A new mesh on each call; the previous sharedMesh is destroyed when it is replaced.
             Mesh mesh = new Mesh();
 
             mesh.name = gameObject.name;
@@ -183,6 +181,7 @@ namespace Game.Entities
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
 
+            DestroyImmediate(m_meshFilter.sharedMesh, true);
             m_meshFilter.sharedMesh = mesh;
         }
 
@@ -213,7 +212,7 @@ namespace Game.Entities
                     // Sideways uses Vector3.left, so the offset is mirrored relative to the spline
                     // version.
                     vertice[i * sizeX + j] = Vector3.forward * currentDist + Vector3.up * heightCoef + Vector3.left * (widthCoef - m_position);
-                    uv[i * sizeX + j] = new Vector2(1f/j, currentDist);
+                    uv[i * sizeX + j] = new Vector2((float)j / (sizeX - 1), currentDist);
 
                     if (i < sizeZ)
                     {
@@ -255,6 +254,7 @@ namespace Game.Entities
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
 
+            DestroyImmediate(m_meshFilter.sharedMesh, true);
             m_meshFilter.sharedMesh = mesh;
         }
     }

@@ -34,8 +34,8 @@ namespace Game.Entities
 
         private void OnDestroy()
         {
-            // Each GenerateMesh call creates a new Mesh, so it is destroyed here to keep it from
-            // outliving the wall.
+            // Each GenerateMesh call creates a new Mesh and frees the one before it; the last is
+            // destroyed here to keep it from outliving the wall.
             DestroyImmediate(m_meshFilter.sharedMesh, true);
         }
 
@@ -302,6 +302,7 @@ namespace Game.Entities
 			mesh.uv = uvs;
 			mesh.RecalculateNormals();
 			mesh.RecalculateBounds();
+			DestroyImmediate(m_meshFilter.sharedMesh, true);
 			m_meshFilter.mesh = mesh;
 		}
 
@@ -351,7 +352,7 @@ namespace Game.Entities
 				}
                 
 				///Width and height curve
-				float t = Mathf.Min(i * precision, m_length) / m_length;
+				float t = (dist - m_startDist) / m_length;
 				float x = m_position;
 				if (m_xCurve != null)
 				{
@@ -448,6 +449,7 @@ namespace Game.Entities
 			mesh.uv = uvs;
 			mesh.RecalculateNormals();
 			mesh.RecalculateBounds();
+			DestroyImmediate(m_meshFilter.sharedMesh, true);
 			m_meshFilter.mesh = mesh;
 		}
 	}
