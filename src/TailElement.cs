@@ -23,9 +23,9 @@ public class TailElement : MonoBehaviour
         animator.SetTrigger(triggerName);
     }
 
-    internal void Rotate(Vector3 rotationAxis, float v)
+    internal void Rotate(Vector3 rotationAxis, float angle)
     {
-        // Pivoting on its own position turns it in place; world-space axis, v in degrees.
-        graphics.RotateAround(graphics.position, rotationAxis, v);
+        // Pivoting on its own position turns it in place; world-space axis, angle in degrees.
+        graphics.RotateAround(graphics.position, rotationAxis, angle);
     }
 }

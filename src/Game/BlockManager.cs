@@ -849,9 +849,9 @@ namespace Game
 		/// <param name="position">Position.</param>
 		private void AddSlope(float dist, float lenght, float height, float width, float position)
 		{
-			Slope slop = Instantiate(GameManager.assets.slopePrefab);
-			slop.Configure(dist, lenght, height, width, position, m_spline);
-			m_slopes.Add(slop);
+			Slope slope = Instantiate(GameManager.assets.slopePrefab);
+			slope.Configure(dist, lenght, height, width, position, m_spline);
+			m_slopes.Add(slope);
 		}
 
 		/// <summary>

@@ -256,16 +256,16 @@ namespace Game.Entities
             Vector3 pos = m_splineToFollow.GetPointInWorldFromdist(splineDist);
             transform.position = pos;
 
-            Vector3 normal = m_splineToFollow.GetDirectionFromdist(splineDist);
+            Vector3 direction = m_splineToFollow.GetDirectionFromdist(splineDist);
             float angle = m_splineToFollow.GetAngleFromdist(splineDist);
-            Vector3 bin = m_splineToFollow.GetNormalFromdist(splineDist);
+            Vector3 normal = m_splineToFollow.GetNormalFromdist(splineDist);
 
             // Rolls the side vector by the spline's bank angle so the player tilts with the track.
-            bin = Quaternion.AngleAxis(angle, normal) * bin;
+            normal = Quaternion.AngleAxis(angle, direction) * normal;
 
-            Vector3 tan = Vector3.Cross(bin, normal);
+            Vector3 localPosY = Vector3.Cross(normal, direction);
 
-            transform.rotation = Quaternion.LookRotation(normal, tan);
+            transform.rotation = Quaternion.LookRotation(direction, localPosY);
 
             m_headPosition = transform.position + transform.forward * -m_halfDistBetweenBalls + transform.right * m_posX;
             m_head.transform.position = m_headPosition;
@@ -311,15 +311,15 @@ namespace Game.Entities
             Vector3 pos = m_splineToFollow.GetPointInWorldFromdist(splineDist);
             rigidbody.MovePosition(pos);
 
-            Vector3 normal = m_splineToFollow.GetDirectionFromdist(splineDist);
+            Vector3 direction = m_splineToFollow.GetDirectionFromdist(splineDist);
             float angle = m_splineToFollow.GetAngleFromdist(splineDist);
-            Vector3 bin = m_splineToFollow.GetNormalFromdist(splineDist);
+            Vector3 normal = m_splineToFollow.GetNormalFromdist(splineDist);
 
-            bin = Quaternion.AngleAxis(angle, normal) * bin;
+            normal = Quaternion.AngleAxis(angle, direction) * normal;
 
-            Vector3 tan = Vector3.Cross(bin, normal);
+            Vector3 localPosY = Vector3.Cross(normal, direction);
 
-            rigidbody.MoveRotation(Quaternion.LookRotation(normal, tan));
+            rigidbody.MoveRotation(Quaternion.LookRotation(direction, localPosY));
         }
 
         public void Play

@@ -120,14 +120,14 @@ namespace Game.Entities
                 float currentDist = Mathf.Min(m_startDist + i * precision, m_startDist + m_length);
 
                 Vector3 centralPoint = spline.GetPointFromDist(currentDist);
-                Vector3 normal = spline.GetDirectionFromdist(currentDist);
+                Vector3 direction = spline.GetDirectionFromdist(currentDist);
                 float angle = spline.GetAngleFromdist(currentDist);
-                Vector3 bin = spline.GetNormalFromdist(currentDist);
+                Vector3 normal = spline.GetNormalFromdist(currentDist);
 
                 // Same banking as the player, so the ramp tilts with the track.
-                bin = Quaternion.AngleAxis(angle, normal) * bin;
+                normal = Quaternion.AngleAxis(angle, direction) * normal;
 
-                Vector3 tan = Vector3.Cross(bin, normal);
+                Vector3 localPosY = Vector3.Cross(normal, direction);
 
                 float currentHeight = m_height * Mathf.Min(i * precision, m_length) / m_length;
 
@@ -138,7 +138,7 @@ namespace Game.Entities
 
                     // Vertices are offset sideways by minus m_position, relative to the spline
                     // point.
-                    vertice[i * sizeX + j] = centralPoint + tan * heightCoef + bin * (widthCoef - m_position);
+                    vertice[i * sizeX + j] = centralPoint + localPosY * heightCoef + normal * (widthCoef - m_position);
                     uv[i * sizeX + j] = new Vector2((float)j / (sizeX - 1), currentDist);
 
                     if (i < sizeZ)
