@@ -230,8 +230,7 @@ namespace Game
             {
                 if (m_player.splineDist <= m_deathWalls[i].splineEndDist + m_player.distBetweenBalls)
                 {
-					bool touchesWall = m_deathWalls[i].IsTouchingWall(m_player.posX, m_player.posY, m_player.splineDist, m_player.distBetweenBalls);
-					if (touchesWall)
+					if (m_deathWalls[i].IsTouchingWall(m_player.posX, m_player.posY, m_player.splineDist, m_player.distBetweenBalls))
 					{
 						if (m_player.invincible)
 						{
@@ -344,7 +343,7 @@ namespace Game
 			float timePerBand = GameManager.config.game.road.timePerBand;
 			// A full cycle passes through every band once. For example, 4 bands at 10 each gives a
 			// cycle of 40.
-			float timeCycle = GameManager.config.game.road.timePerBand * GameManager.config.game.road.colorsBands.Count;
+			float timeCycle = timePerBand * GameManager.config.game.road.colorsBands.Count;
 
 			if (value <= 0)
 			{

@@ -113,9 +113,7 @@ namespace Game.Entities
 				m_animator.SetTrigger("Hit");
 			}
 
-			bool isDestroyed = life <= 0;
-			
-			return isDestroyed;
+			return life <= 0;
 		}
 
 		public void Destroy()
@@ -165,7 +163,7 @@ namespace Game.Entities
 			float percent = 0;
 			if (lvl != 0)
 			{
-				percent = (float)lvl / (float)levelPerBand;
+				percent = (float)lvl / levelPerBand;
 			}
 			return Color.Lerp(color1, color2, percent);
 		}

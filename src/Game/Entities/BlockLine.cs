@@ -58,8 +58,6 @@ namespace Game.Entities
 
         public void Configure(float dist, int playerLife, GameConfig.GameSettings.LevelDesign.ObstacleDesign.Element.BlocInfo[] blockInfos, int levelPerBand, List<Color> colorBands)
         {
-            // Self-assignment: complete keeps whatever value it had.
-            complete = complete;
             this.dist = dist;
 
             for (int i = 0; i < blockInfos.Length; i++)
@@ -69,7 +67,7 @@ namespace Game.Entities
                 Block b = Instantiate(m_blockPrefab, transform, false);
                 // Block i sits at x = i * spacing - 1, so the first block is at -1 whatever the
                 // spacing.
-                b.transform.localPosition = (Vector3.right * (i * m_spaceBetweenBlocks - 1f) + Vector3.forward * 0.25f);
+                b.transform.localPosition = Vector3.right * (i * m_spaceBetweenBlocks - 1f) + Vector3.forward * 0.25f;
                 b.Configure(dist, info, levelPerBand, colorBands);
 
                 m_blocks.Add(b);

@@ -35,7 +35,7 @@ namespace Game.Entities
                     // Integer Random.Range excludes maxValue, so the result is
                     // minValue..maxValue-1.
                     toSet = Random.Range(element.minValue, element.maxValue);
-                    m_text.text = (toSet).ToString();
+                    m_text.text = toSet.ToString();
                 } else {
                     m_text.text = element.minValue + "?" + element.maxValue;
                 }

@@ -322,8 +322,7 @@ namespace Game.Entities
             rigidbody.MoveRotation(Quaternion.LookRotation(direction, localPosY));
         }
 
-        public void Play
-            ()
+        public void Play()
         {
             m_playing = true;
         }
@@ -362,7 +361,7 @@ namespace Game.Entities
                     if (m_posY < m_yLimitMin) {
                         // Bounces only over the track (|x| <= 1.25 at floor level) or on a raised
                         // floor; otherwise it keeps falling through.
-                        if (((m_posX <= 1.25f && m_posX >= -1.25f && m_yLimitMin <= 0.01f) || m_yLimitMin > 0f)) {
+                        if ((m_posX <= 1.25f && m_posX >= -1.25f && m_yLimitMin <= 0.01f) || m_yLimitMin > 0f) {
                             if (m_speedY < -0.1f) {
                                 if (m_reboundCount < 2) { m_reboundCount += 1; }
                                 // Each bounce keeps half the speed; once downward speed is under
@@ -426,7 +425,7 @@ namespace Game.Entities
 
                 // Looks ahead 1.5 frames plus 0.1 so a fast head cannot pass through a block
                 // between steps.
-                if (Physics.SphereCast(m_headPosition + transform.up * m_halfDistBetweenBalls + transform.forward * -0.1f, m_halfDistBetweenBalls, transform.forward, out RaycastHit hit, (frameDist * 1.5f + 0.1f), m_whatIsBlock))
+                if (Physics.SphereCast(m_headPosition + transform.up * m_halfDistBetweenBalls + transform.forward * -0.1f, m_halfDistBetweenBalls, transform.forward, out RaycastHit hit, frameDist * 1.5f + 0.1f, m_whatIsBlock))
                 {
                     Block block = hit.collider.GetComponent<Block>();
 
@@ -512,7 +511,7 @@ namespace Game.Entities
                 {
                     // The first gap uses m_fakeDist so the ball after a lost head closes in
                     // smoothly.
-                    if (distBetween > ((i == 1 ? m_fakeDist : distBetweenBalls))) {
+                    if (distBetween > (i == 1 ? m_fakeDist : distBetweenBalls)) {
 
                         foundPos = true;
 
@@ -526,7 +525,7 @@ namespace Game.Entities
 
                 // Places the ball on the path segment at exactly the gap distance from the
                 // previous ball.
-                m_tail[i].transform.position = newPos + (m_snakePositions[indexSnake] - newPos).normalized * (((i == 1 ? m_fakeDist : distBetweenBalls)) - (distBetween - Vector3.Distance(newPos, m_snakePositions[indexSnake])));
+                m_tail[i].transform.position = newPos + (m_snakePositions[indexSnake] - newPos).normalized * ((i == 1 ? m_fakeDist : distBetweenBalls) - (distBetween - Vector3.Distance(newPos, m_snakePositions[indexSnake])));
                 m_tail[i].transform.rotation = transform.rotation;
 
                 axis = Vector3.Cross(m_tail[i].transform.position - newPos, transform.up).normalized;
@@ -589,7 +588,7 @@ namespace Game.Entities
                 m_tail[i].PlayAnimation(triggerName);
                 // The wave step shrinks as speed grows: 0.02 s at base speed, 0.01 s at double
                 // speed.
-                yield return new WaitForSeconds((0.02f / (speed / GameManager.config.game.player.baseSpeed)));
+                yield return new WaitForSeconds(0.02f / (speed / GameManager.config.game.player.baseSpeed));
             }
         }
 

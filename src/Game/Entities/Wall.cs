@@ -345,7 +345,7 @@ namespace Game.Entities
 			for (int i = 0; i <= steps; i++)
 			{
 				///positions
-				float dist = (float)(m_startDist + i * m_length);
+				float dist = m_startDist + i * m_length;
 				if (m_xCurve != null)
 				{
 					dist = Mathf.Min(m_startDist + i * precision, m_startDist + m_length);
